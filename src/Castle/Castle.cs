@@ -238,6 +238,14 @@ namespace Castle
 			device.RenderState.DiffuseMaterialSource = ColorSource.Material;
 			
 			
+			// A later reset replaces the meshes, so the previous ones are released first.
+			if(cubeMesh != null)
+			{
+				cubeMesh.Dispose();
+				cylinderMesh.Dispose();
+				coneMesh.Dispose();
+				sphereMesh.Dispose();
+			}
 			cubeMesh = Mesh.Box(device, 2.0f, 2.0f, 2.0f);
 			cylinderMesh = Mesh.Cylinder(device, 2, 2, 2, numberSides, 1);
 			coneMesh = Mesh.Cylinder(device, 0, 2, 2, numberSides, 1);
@@ -407,7 +415,7 @@ namespace Castle
 		
 		private void SetupMatrices()
 		{
-			device.Transform.Projection = Matrix.PerspectiveFovLH((float)Math.PI / 4, 1.0f, 1.0f, 1500.0f);
+			device.Transform.Projection = Matrix.PerspectiveFovLH((float)Math.PI / 4, (float)ClientSize.Width / ClientSize.Height, 1.0f, 1500.0f);
 		}
 		
 		/// <summary>
@@ -1295,7 +1303,7 @@ namespace Castle
 						device.DrawPrimitives(PrimitiveType.TriangleStrip, j*13, 2);
 						device.DrawPrimitives(PrimitiveType.TriangleStrip, j*13+3, 8);
 					}		
-					device.RenderState.ShadeMode = ShadeMode.Phong;
+					device.RenderState.ShadeMode = ShadeMode.Gouraud;
 					device.RenderState.CullMode = Cull.None;
 					device.RenderState.ZBufferWriteEnable = true;
 					device.RenderState.StencilEnable = false;
@@ -1342,7 +1350,7 @@ namespace Castle
 		protected override void OnKeyPress(System.Windows.Forms.KeyPressEventArgs e)
 		{
 			// Character 27 is Escape.
-			if ((byte)e.KeyChar == (byte)27)
+			if (e.KeyChar == (char)27)
 				Close();
 		}
 

@@ -114,6 +114,13 @@ namespace LightsTutorial
 			// relies on this for its alpha of 127.
 			device.RenderState.DiffuseMaterialSource = ColorSource.Material;
 
+			// A later reset replaces the meshes, so the previous ones are released first.
+			if (cubeMesh != null)
+			{
+				cubeMesh.Dispose();
+				cylinderMesh.Dispose();
+				coneMesh.Dispose();
+			}
 			cubeMesh = Mesh.Box(device, 2, 2, 2);
 			cylinderMesh = Mesh.Cylinder(device, 2, 2, 2, numberSides, 1);
 			coneMesh = Mesh.Cylinder(device, 0, 2, 2, numberSides, 1);
@@ -167,7 +174,7 @@ namespace LightsTutorial
 		private void SetupMatrices()
 		{
 			device.Transform.View = Matrix.LookAtLH( new Vector3(0f,160f,-300f), new Vector3(0,0,0), new Vector3(0,1,0));
-			device.Transform.Projection = Matrix.PerspectiveFovLH((float)Math.PI / 4, 1.0f, 1.0f, 1500.0f);
+			device.Transform.Projection = Matrix.PerspectiveFovLH((float)Math.PI / 4, (float)this.ClientSize.Width / this.ClientSize.Height, 1.0f, 1500.0f);
 		}
 		private void SetupLights()
 		{
@@ -731,7 +738,7 @@ namespace LightsTutorial
 				device.DrawPrimitives(PrimitiveType.TriangleStrip, i * 13, 2);
 				device.DrawPrimitives(PrimitiveType.TriangleStrip, i * 13 + 3, 8);
 			}
-			device.RenderState.ShadeMode = ShadeMode.Phong;
+			device.RenderState.ShadeMode = ShadeMode.Gouraud;
 			device.RenderState.CullMode = Cull.None;
 
 			device.RenderState.ZBufferWriteEnable = true;

@@ -25,7 +25,7 @@ namespace Microsoft.DirectX.Direct3D
 	public enum FogMode { None, Linear }
 	public enum Compare { LessEqual, Always }
 	public enum StencilOperation { Keep, Increment, Decrement }
-	public enum ShadeMode { Flat, Phong }
+	public enum ShadeMode { Flat, Gouraud }
 	[Flags] public enum ClearFlags { Target = 1, ZBuffer = 2, Stencil = 4 }
 	[Flags] public enum VertexFormats { Position = 1, Normal = 2, Texture1 = 4 }
 
@@ -159,7 +159,11 @@ namespace Microsoft.DirectX.Direct3D
 			return (int)Math.Round(255 * float.Parse(value.Value, CultureInfo.InvariantCulture));
 		}
 
+		public bool Disposed { get; private set; }
+
 		public void DrawSubset(int attributeId) { }
+
+		public void Dispose() { Disposed = true; }
 	}
 
 	public class Light
