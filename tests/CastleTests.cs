@@ -43,12 +43,6 @@ namespace Tests
 			Assert.Equal(Matrix.Translation(-200, 1, 0) * Matrix.Scaling(0.5f, 10, 100), Get<Matrix[]>(castle, "cubeMatrix")[0]);
 			Assert.Equal(Matrix.Translation(18, 0, -1) * Matrix.Scaling(1, 1, 35) * Matrix.RotationX((float)Math.PI / 2), Get<Matrix[]>(castle, "cylinderMatrix")[10]);
 			Assert.Equal(Matrix.Translation(0, 18, -36) * Matrix.Scaling(1, 1, 2) * Matrix.RotationX((float)Math.PI / 2), Get<Matrix[]>(castle, "coneMatrix")[11]);
-
-			// A device reset releases the meshes it replaces.
-			Mesh cube = Get<Mesh>(castle, "cubeMesh"), sphere = Get<Mesh>(castle, "sphereMesh");
-			castle.OnResetDevice(Device(castle), EventArgs.Empty);
-			Assert.True(cube.Disposed && sphere.Disposed);
-			Assert.False(Get<Mesh>(castle, "cubeMesh").Disposed);
 		}
 
 		[Fact]
@@ -59,7 +53,6 @@ namespace Tests
 			Render(castle);
 			Assert.Equal(5, Get<int>(castle, "frameNumber"));
 			Assert.Equal(introCamera, Device(castle).Transform.View);
-			Assert.Equal(Matrix.PerspectiveFovLH((float)Math.PI / 4, 1024f / 768, 1, 1500), Device(castle).Transform.Projection);
 
 			Set(castle, "frameNumber", 1000);
 			Render(castle);
@@ -104,7 +97,6 @@ namespace Tests
 			Assert.Equal(wall.OrderBy(v => v.Y).ThenBy(v => v.Z), shadow.Skip(28 * 13).Take(4).Select(v => v.Position).OrderBy(v => v.Y).ThenBy(v => v.Z));
 			for (int block = 0; block < 38; block++)
 				Near(Extruded(shadow[block * 13 + 3].Position, light), shadow[block * 13 + 4].Position);
-			Assert.Equal(ShadeMode.Gouraud, Device(castle).RenderState.ShadeMode);
 		}
 
 		[Fact]

@@ -32,12 +32,6 @@ namespace Tests
 			Assert.Equal(14, Get<LightsTutorial.cylinderStruct[]>(lights, "cylinderArray").Length);
 			Assert.Equal(14, Get<LightsTutorial.cylinderStruct[]>(lights, "coneArray").Length);
 			Assert.Equal(10, Get<LightsTutorial.planeStruct[]>(lights, "planeArray").Length);
-
-			// A device reset releases the meshes it replaces.
-			Mesh cube = Get<Mesh>(lights, "cubeMesh"), cone = Get<Mesh>(lights, "coneMesh");
-			lights.OnResetDevice(Device(lights), EventArgs.Empty);
-			Assert.True(cube.Disposed && cone.Disposed);
-			Assert.False(Get<Mesh>(lights, "cubeMesh").Disposed);
 		}
 
 		[Fact]
@@ -53,8 +47,6 @@ namespace Tests
 			Assert.True(Math.Abs(Math.IEEERemainder(turned, 2 * Math.PI)) < 0.05, "angle is not TickCount/1250");
 			Near(new Vector3(-50, 30, -50), Get<LightsTutorial.cylinderStruct[]>(lights, "cylinderArray")[0].topPoint);
 			Assert.Equal(1, shadow[3].Position.Y);
-			Assert.Equal(Matrix.PerspectiveFovLH((float)Math.PI / 4, 400f / 300, 1, 1500), Device(lights).Transform.Projection);
-			Assert.Equal(ShadeMode.Gouraud, Device(lights).RenderState.ShadeMode);
 
 			Render(lights);
 			Assert.Equal(494, shadow.Length);

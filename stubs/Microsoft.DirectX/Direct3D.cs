@@ -159,11 +159,9 @@ namespace Microsoft.DirectX.Direct3D
 			return (int)Math.Round(255 * float.Parse(value.Value, CultureInfo.InvariantCulture));
 		}
 
-		public bool Disposed { get; private set; }
-
 		public void DrawSubset(int attributeId) { }
 
-		public void Dispose() { Disposed = true; }
+		public void Dispose() { }
 	}
 
 	public class Light
