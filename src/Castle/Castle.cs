@@ -303,10 +303,10 @@ namespace Castle
 				for(int i=0; i<50; i++)
 				{
 					float theta = (float) (2*Math.PI*i)/49.0f;
-					verts[i*2+2-2].Position = new Vector3((float) Math.Sin(theta), -1.0f, (float)Math.Cos(theta));
-					verts[i*2+2-2].Normal = new Vector3((float) Math.Sin(theta), 0, (float)Math.Cos(theta));
-					verts[i*2+2-1].Position = new Vector3(0.0f*(float) Math.Sin(theta), 1.0f, 0.0f*(float) Math.Cos(theta));
-					verts[i*2+2-1].Normal = new Vector3((float) Math.Sin(theta), 0, (float)Math.Cos(theta));
+					verts[i*2].Position = new Vector3((float) Math.Sin(theta), -1.0f, (float)Math.Cos(theta));
+					verts[i*2].Normal = new Vector3((float) Math.Sin(theta), 0, (float)Math.Cos(theta));
+					verts[i*2+1].Position = new Vector3(0.0f*(float) Math.Sin(theta), 1.0f, 0.0f*(float) Math.Cos(theta));
+					verts[i*2+1].Normal = new Vector3((float) Math.Sin(theta), 0, (float)Math.Cos(theta));
 				}
 				verts[100].Position = new Vector3(-1, 0, -1);
 				verts[100].Normal = new Vector3(0, 1, 0);
@@ -342,13 +342,13 @@ namespace Castle
 					for(int i=0; i<numberSides+1; i++)
 					{
 						float theta = i*(float) Math.PI*2/(numberSides);
-						verts[i*2+1-1].Position = new Vector3(2.0f*(float) Math.Cos(theta), 2.0f*(float) Math.Sin(theta), -1);
-						verts[i*2+1].Position = verts[i*2+1-1].Position + new Vector3(0, 0, 2);
-						verts[i*2+1-1].Normal = Vector3.Multiply(verts[i*2+1-1].Position, 0) + new Vector3(0.0f, 0.0f,0.5f);
-						verts[i*2+1].Normal = verts[i*2+1-1].Normal;
-						verts[i*2+1-1].Tu = theta / ((float)Math.PI*2.0f);
-						verts[i*2+1].Tu = verts[i*2+1-1].Tu;
-						verts[i*2+1-1].Tv = 0.0f;
+						verts[i*2].Position = new Vector3(2.0f*(float) Math.Cos(theta), 2.0f*(float) Math.Sin(theta), -1);
+						verts[i*2+1].Position = verts[i*2].Position + new Vector3(0, 0, 2);
+						verts[i*2].Normal = Vector3.Multiply(verts[i*2].Position, 0) + new Vector3(0.0f, 0.0f,0.5f);
+						verts[i*2+1].Normal = verts[i*2].Normal;
+						verts[i*2].Tu = theta / ((float)Math.PI*2.0f);
+						verts[i*2+1].Tu = verts[i*2].Tu;
+						verts[i*2].Tv = 0.0f;
 						verts[i*2+1].Tv = 1.0f;
 					}
 					vb.Unlock();
@@ -363,14 +363,14 @@ namespace Castle
 						for(int i=0; i<numberSides+1; i++)
 						{
 							float theta = i* (float)Math.PI*2/(numberSides);
-							verts[i*2+2-2].Position = new Vector3(2.0f*(float) Math.Cos(theta), 2.0f*(float) Math.Sin(theta), 1);
-							verts[i*2+2-1].Position = new Vector3(0, 0, -1);
-							verts[i*2+2-2].Normal = Vector3.Multiply(verts[i*2+2-2].Position, 0.0f);
-							verts[i*2+2-1].Normal = verts[i*2+2-1].Position;
-							verts[i*2+2-2].Tu = theta / ((float)Math.PI*2.0f);
-							verts[i*2+2-1].Tu = verts[i*2+2-2].Tu;
-							verts[i*2+2-2].Tv = 0.0f;
-							verts[i*2+2-1].Tv = 1.0f;
+							verts[i*2].Position = new Vector3(2.0f*(float) Math.Cos(theta), 2.0f*(float) Math.Sin(theta), 1);
+							verts[i*2+1].Position = new Vector3(0, 0, -1);
+							verts[i*2].Normal = Vector3.Multiply(verts[i*2].Position, 0.0f);
+							verts[i*2+1].Normal = verts[i*2+1].Position;
+							verts[i*2].Tu = theta / ((float)Math.PI*2.0f);
+							verts[i*2+1].Tu = verts[i*2].Tu;
+							verts[i*2].Tv = 0.0f;
+							verts[i*2+1].Tv = 1.0f;
 						}
 						vb.Unlock();
 					}
