@@ -187,7 +187,7 @@ namespace Castle
 				// percent is an angle in radians. 50 outer/inner vertex pairs span 0..percent, and
 				// the inner ring is at 95% of the radius. Example: radius 150 gives a band from
 				// 142.5 to 150.
-				float theta = i*((float)percent)/(49.0f);
+				float theta = i*percent/(49.0f);
 				verts[i*2].Position = new Vector3(radius*(float)Math.Cos(theta), radius*(float)Math.Sin(theta), 0.0f);
 				verts[i*2].Normal = new Vector3(0.0f, 0.0f, -1.0f);
 				verts[i*2+1].Position = Vector3.Multiply(verts[i*2].Position, 0.95f);
@@ -223,7 +223,6 @@ namespace Castle
 		
 		public void OnResetDevice(object sender, EventArgs e)
 		{
-			Device dev2 = (Device) sender;
 			device.RenderState.CullMode = Cull.None;
 			device.RenderState.ZBufferEnable = true;
 			device.RenderState.Lighting = true;
@@ -617,8 +616,8 @@ namespace Castle
 			// This transform places the plane circling at radius 80 and height 80, banked by π/3.
 			// In the middle phase nothing replaces it before line 624, so that draw uses it.
 			device.Transform.World = Matrix.Scaling(2, 2, 2)*Matrix.RotationZ(-(float)Math.PI / 3) * Matrix.RotationY(-(frameNumber)/250.0f) *
-				Matrix.Translation(-new Vector3((float)80 * (float)Math.Cos((frameNumber)/250.0f), -80, 
-				(float)80 * (float)Math.Sin((frameNumber)/250.0f)));
+				Matrix.Translation(-new Vector3(80 * (float)Math.Cos((frameNumber)/250.0f), -80, 
+				80 * (float)Math.Sin((frameNumber)/250.0f)));
 			
 			
 			BaseTexture oldTex = device.GetTexture(0);
@@ -666,9 +665,9 @@ namespace Castle
 						frameNumber+= FRAME;
 						// Chase camera on a circle of radius 79, aimed 150 frames ahead on the
 						// orbit. It is rolled by the same π/3 as the plane's bank.
-						device.Transform.View = Matrix.LookAtLH(-new Vector3((float)79 * (float)Math.Cos((frameNumber)/250.0f), -80, 
-							(float)79 * (float)Math.Sin((frameNumber)/250.0f)), -new Vector3((float)78 * (float)Math.Cos((frameNumber+150)/250.0f), -80, 
-							(float)82 * (float)Math.Sin((frameNumber+150)/250.0f)),
+						device.Transform.View = Matrix.LookAtLH(-new Vector3(79 * (float)Math.Cos((frameNumber)/250.0f), -80, 
+							79 * (float)Math.Sin((frameNumber)/250.0f)), -new Vector3(78 * (float)Math.Cos((frameNumber+150)/250.0f), -80, 
+							82 * (float)Math.Sin((frameNumber+150)/250.0f)),
 							new Vector3(0.0f, 1.0f,  0.0f)) * Matrix.RotationZ(-(float)Math.PI / 3);
 					}
 					else
@@ -742,12 +741,12 @@ namespace Castle
 					if(frameNumber < 3200)
 					{
 						device.Transform.World = Matrix.Scaling(2, 2, 2) * Matrix.RotationZ(-(float)Math.PI / 3) * Matrix.RotationY(-(frameNumber + 750)/300.0f) *
-							Matrix.Translation(-new Vector3((float)80 * (float)Math.Cos((frameNumber + 750)/300.0f), -80, 
-							(float)80 * (float)Math.Sin((frameNumber + 750)/300.0f)));
+							Matrix.Translation(-new Vector3(80 * (float)Math.Cos((frameNumber + 750)/300.0f), -80, 
+							80 * (float)Math.Sin((frameNumber + 750)/300.0f)));
 						// explosionVector is updated only before frame 3200, so afterwards it
 						// holds the plane's final position.
-						explosionVector = (-new Vector3((float)80 * (float)Math.Cos((frameNumber + 750)/300.0f), -80, 
-							(float)80 * (float)Math.Sin((frameNumber + 750)/300.0f)));
+						explosionVector = (-new Vector3(80 * (float)Math.Cos((frameNumber + 750)/300.0f), -80, 
+							80 * (float)Math.Sin((frameNumber + 750)/300.0f)));
 						// In this file World1 and World2 are used only to carry matrices between
 						// calls. World1 keeps the plane's last transform so the fireball starts
 						// where the plane was. World2 keeps the fireball's final size for frames
@@ -828,7 +827,7 @@ namespace Castle
 						device.Transform.World = Matrix.RotationZ((float) (0.004*outFrameNumber));
 						device.Transform.World *= Matrix.RotationY((float) -.33f);
 						device.Transform.World *= Matrix.RotationX((float) .3);
-						device.Transform.World *= Matrix.Translation(-new Vector3(((float)80.0f - outFrameNumber*0.04f), (-50.0f - outFrameNumber*0.026f), 0 + outFrameNumber*0.2f));
+						device.Transform.World *= Matrix.Translation(-new Vector3((80.0f - outFrameNumber*0.04f), (-50.0f - outFrameNumber*0.026f), 0 + outFrameNumber*0.2f));
 						for( int i = 0; i < planeMeshMaterials.Length; i++ )
 						{ 
 							device.Material = planeMeshMaterials[i]; 
