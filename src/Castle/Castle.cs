@@ -172,22 +172,22 @@ namespace Castle
 				tempMaterial.Diffuse = Color.White;
 				tempMaterial.Emissive = Color.White;
 				device.Material = tempMaterial;
-				DrawSemiCircle(150.0f, (3.1415927f));
+				DrawSemiCircle(150.0f, (float)Math.PI);
 				}
 			}
 		}
 		
-		public void DrawSemiCircle(float radius, float percent)
+		public void DrawSemiCircle(float radius, float angle)
 		{
 			// This rewrites vertices 0-99 of the shared buffer on every call and must keep 100-107
 			// intact, because the ground and the darkening square are drawn from there.
 			CustomVertex.PositionNormalTextured[] verts = (CustomVertex.PositionNormalTextured []) vertexBuffer.Lock(0, 0);
 			for(int i=0; i<50; i++)
 			{
-				// percent is an angle in radians. 50 outer/inner vertex pairs span 0..percent, and
+				// angle is in radians. 50 outer/inner vertex pairs span 0..angle, and
 				// the inner ring is at 95% of the radius. Example: radius 150 gives a band from
 				// 142.5 to 150.
-				float theta = i*percent/(49.0f);
+				float theta = i*angle/(49.0f);
 				verts[i*2].Position = new Vector3(radius*(float)Math.Cos(theta), radius*(float)Math.Sin(theta), 0.0f);
 				verts[i*2].Normal = new Vector3(0.0f, 0.0f, -1.0f);
 				verts[i*2+1].Position = Vector3.Multiply(verts[i*2].Position, 0.95f);
