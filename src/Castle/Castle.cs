@@ -614,7 +614,8 @@ namespace Castle
 		{
 			SetupLights();
 			// This transform places the plane circling at radius 80 and height 80, banked by π/3.
-			// In the middle phase nothing replaces it before line 624, so that draw uses it.
+			// In the main phase nothing replaces it before the first plane is drawn, so that draw
+			// uses it.
 			device.Transform.World = Matrix.Scaling(2, 2, 2)*Matrix.RotationZ(-(float)Math.PI / 3) * Matrix.RotationY(-(frameNumber)/250.0f) *
 				Matrix.Translation(-new Vector3(80 * (float)Math.Cos((frameNumber)/250.0f), -80, 
 				80 * (float)Math.Sin((frameNumber)/250.0f)));
@@ -793,7 +794,7 @@ namespace Castle
 					// so the explosion plays at two fifths of the speed.
 					if(frameNumber > 3600+200 && state == 1)
 					{
-						frameNumber = 500*5;
+						frameNumber = 500*FRAME;
 						state++;
 					}
 					
