@@ -14,7 +14,7 @@ namespace Castle
 			ExtendedMaterial[] materials = null;
 			// Textures are created on the device passed as sender, while the mesh loads on the
 			// device parameter.
-			Device device2 = (Device)sender;
+			Device textureDevice = (Device)sender;
 			// The relative file name resolves against the working directory, and SystemMemory
 			// keeps the mesh in system memory.
 			mesh = Mesh.FromFile("airplane 2.x", MeshFlags.SystemMemory, device, out materials);
@@ -24,14 +24,14 @@ namespace Castle
 				// subset i.
 				meshTextures = new Texture[materials.Length];
 				meshMaterials = new Material[materials.Length];
-				for( int vecint = 0; vecint < materials.Length; vecint ++ )
+				for( int i = 0; i < materials.Length; i++ )
 				{
-					meshMaterials[vecint] = materials[vecint].Material3D;
+					meshMaterials[i] = materials[i].Material3D;
 					// Set the ambient color for the material (D3DX does not do this)
-					meshMaterials[vecint].Ambient = meshMaterials[vecint].Diffuse;
+					meshMaterials[i].Ambient = meshMaterials[i].Diffuse;
 					// Create the mesh texture from the filename
-					if( materials[vecint].TextureFilename != null )
-						meshTextures[vecint] = TextureLoader.FromFile(device2, materials[vecint].TextureFilename);
+					if( materials[i].TextureFilename != null )
+						meshTextures[i] = TextureLoader.FromFile(textureDevice, materials[i].TextureFilename);
 				}
 			}
 		}
