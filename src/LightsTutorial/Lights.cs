@@ -182,7 +182,7 @@ namespace LightsTutorial
 			device.Lights[0].Diffuse = Color.White;
 			// The light circles the Y axis at radius 150 and height 160. TickCount/1250 radians
 			// makes one turn every 2π × 1250 ≈ 7854 ms.
-			device.Lights[0].Position = new Vector3(150.0f*(float)System.Math.Cos(System.Environment.TickCount / 1250f), 1.6f*100f, 150.0f *(float)System.Math.Sin(System.Environment.TickCount / 1250f));
+			device.Lights[0].Position = new Vector3(150.0f*(float)System.Math.Cos(System.Environment.TickCount / 1250f), 160.0f, 150.0f *(float)System.Math.Sin(System.Environment.TickCount / 1250f));
 			// Constant attenuation 1 with zero linear and quadratic terms means no falloff
 			// anywhere within Range.
 			device.Lights[0].Attenuation0 = 1.0F;
