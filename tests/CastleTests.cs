@@ -14,7 +14,7 @@ namespace Tests
 	public class CastleTests
 	{
 		[Fact]
-		public void C1_StartLoadsTheArtAndLaysOutTheCastle()
+		public void StartLoadsTheArtAndLaysOutTheCastle()
 		{
 			CastleForm castle = Start(new CastleForm());
 			Assert.Equal(new Size(1024, 768), castle.ClientSize);
@@ -46,7 +46,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void C2_FlightRunsTheIntroTheMainPhaseAndTheOutro()
+		public void FlightRunsTheIntroTheMainPhaseAndTheOutro()
 		{
 			CastleForm castle = Start(new CastleForm());
 			Matrix introCamera = Matrix.LookAtLH(new Vector3(0, 160, -300), new Vector3(0, 0, 0), new Vector3(0, 1, 0));
@@ -67,7 +67,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void C3_GlowRidesTheArcThenTheOrbitingLightReturns()
+		public void GlowRidesTheArcThenTheOrbitingLightReturns()
 		{
 			CastleForm castle = Start(new CastleForm());
 			CustomVertex.PositionNormalTextured[] verts = Lock<CustomVertex.PositionNormalTextured>(castle, "vertexBuffer");
@@ -83,7 +83,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void C4_RenderBuildsTheShadowVolumesFromTheCastleAndLightZero()
+		public void RenderBuildsTheShadowVolumesFromTheCastleAndLightZero()
 		{
 			CastleForm castle = Start(new CastleForm());
 			Render(castle);
@@ -100,7 +100,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void C5_EscapeClosesTheWindowAndEndsTheLoop()
+		public void EscapeClosesTheWindowAndEndsTheLoop()
 		{
 			Assert.Equal("open after a; loop ran", RunMain(typeof(CastleForm), f => Get<int>(f, "frameNumber")));
 
@@ -113,7 +113,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void C6_HiddenTheClockStandsStill()
+		public void HiddenTheClockStandsStill()
 		{
 			CastleForm castle = Start(new CastleForm());
 			castle.Show();

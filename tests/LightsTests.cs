@@ -12,7 +12,7 @@ namespace Tests
 	public class LightsTests
 	{
 		[Fact]
-		public void L1_StartFillsTheBufferMeshesAndShapeRecords()
+		public void StartFillsTheBufferMeshesAndShapeRecords()
 		{
 			LightsForm lights = Start(new LightsForm());
 			Assert.Equal(new Size(400, 300), lights.ClientSize);
@@ -35,7 +35,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void L2_RenderCirclesTheLightAndTheNextFrameShadowsTheRecordedShapes()
+		public void RenderCirclesTheLightAndTheNextFrameShadowsTheRecordedShapes()
 		{
 			LightsForm lights = Start(new LightsForm());
 			CustomVertex.PositionNormal[] shadow = Lock<CustomVertex.PositionNormal>(lights, "shadowVertexBuffer");
@@ -57,13 +57,13 @@ namespace Tests
 		}
 
 		[Fact]
-		public void L3_EscapeClosesTheWindow()
+		public void EscapeClosesTheWindow()
 		{
 			Assert.Equal("open after a; loop ran", RunMain(typeof(LightsForm), f => Light(f)));
 		}
 
 		[Fact]
-		public void L4_HiddenNothingIsDrawn()
+		public void HiddenNothingIsDrawn()
 		{
 			LightsForm lights = Start(new LightsForm());
 			lights.Show();
