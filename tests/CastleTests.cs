@@ -131,6 +131,21 @@ namespace Tests
 		}
 
 		[Fact]
+		public void StartFailsWhenItsArtCannotBeRead()
+		{
+			string logo = Path.Combine(Application.StartupPath, "../../Logo.PNG");
+			File.Move(logo, logo + ".away");
+			try
+			{
+				Assert.False((bool)Call(new CastleForm(), "InitializeGraphics"));
+			}
+			finally
+			{
+				File.Move(logo + ".away", logo);
+			}
+		}
+
+		[Fact]
 		public void DrawPlanesReplaysTheExplosionOnceAtTwoFifthsSpeedWithTheLightInTheFireball()
 		{
 			CastleForm castle = Start(new CastleForm());
